@@ -1,0 +1,294 @@
+using System;
+using System.IO;
+using Lucene.Net.Analysis.Standard;
+using Lucene.Net.Documents;
+using Lucene.Net.Index;
+using Lucene.Net.QueryParsers;
+using Lucene.Net.Search;
+using SKYPE4COMLib;
+using System.Collections.Generic;
+using System.Threading;
+
+namespace ZaldaVel.Utility
+{
+    class IndexingService
+    {
+        Thread _messageLoopThread;
+        Thread _reindexThread;
+
+        /// <summary>
+        /// The same analyzer serves writing and query parsing, so query terms are tokenised like
+        /// the indexed text.
+        /// </summary>
+        StandardAnalyzer _standardAnalyzer = new StandardAnalyzer();
+        Queue<SearchResult> _messageQueue = new Queue<SearchResult>();
+        QueryParser _queryParser;
+        string _indexDirectoryPath;
+        bool _pauseDequeing;
+        bool _messagesAreIndexed;
+        bool _searchInProgress;
+
+        internal delegate void IndexingStartedHandler(int chatCount);
+        internal delegate void IndexingProgressHandler();
+        internal delegate void IndexingFinishedHandler();
+
+        public event IndexingStartedHandler IndexingStarted;
+        public event IndexingProgressHandler IndexingProgress;
+        public event IndexingFinishedHandler IndexingFinished;
+        
+        public IndexingService(string indexDirectoryPath)
+        {
+            _indexDirectoryPath = indexDirectoryPath;
+            // Unqualified query terms search MessageBody. Other fields need an explicit prefix
+            // such as ChatTopic:word.
+            _queryParser = new QueryParser("MessageBody", _standardAnalyzer);
+
+            if (IndexDirectoryExists() == false)
+            {
+                CreateNewIndexDirectory();
+            }
+
+            _messageLoopThread = new Thread(this.MessageLoopWorker);
+            _messageLoopThread.SetApartmentState(ApartmentState.STA);
+            _messageLoopThread.IsBackground = true;
+            _messageLoopThread.Start();
+        }
+
+        public void AddNewMessage(SearchResult message)
+        {
+            _messageQueue.Enqueue(message);
+        }
+        
+        /// <summary>
+        /// Redno preverja čakalno vrsto in dodaja sporočila, ki jih vsebuje, v indeks.
+        /// </summary>
+        void MessageLoopWorker()
+        {
+            // Ko se program zažene se indeks obseže toliko kolikor se je urinil ko je bil ugasnjen.
+            // Če je bilo veliko sporočil v indeksu nadaljevanje z work-em lahko povzroči veliko spominsko prenapako.
+            IndexWriter writer = new IndexWriter(_indexDirectoryPath, _standardAnalyzer, false);
+            // The constructor has already ensured the directory holds an index, so opening with
+            // create=false succeeds here.
+            writer.Optimize();      // seems to be the thing that prevents crush after 24 hours run
+            writer.Close();
+
+            int loopStep = 0;       // Določuje ali se izvede optimizacija indeksa ali ne
+            
+            while(true) 
+	        {
+                // This polls the queue every 50 ms.
+                Thread.CurrentThread.Join(50);
+
+                // During a reindex nothing is dequeued. Queued messages wait and go into the new
+                // index afterwards.
+                if (IsReindexInProgress == false)
+                {
+                    try
+                    {
+                        // "Dequeing" is not paused
+                        if (_messageQueue.Count > 0)
+                        {
+                            // This flag makes a starting reindex wait until this batch's writer is
+                            // closed.
+                            _messagesAreIndexed = true;
+                            writer = new IndexWriter(_indexDirectoryPath, _standardAnalyzer, false);
+                            while (_messageQueue.Count > 0)
+                            {
+                                SearchResult message = _messageQueue.Dequeue();
+                                AddMessageToIndex(message, writer);
+
+                                loopStep++;
+                            }
+                            // loopStep counts messages across batches and is only checked after a
+                            // batch. Example: batches of 40, 40 and 30 trigger an optimize after
+                            // the third (110), and the counter resets to 0.
+                            if (loopStep >= 100)
+                            {
+                                loopStep = 0;
+                                writer.Optimize();
+                            }
+                            writer.Close();
+                            _messagesAreIndexed = false;
+                        }
+                    }
+                    catch (IOException)
+                    {
+                    }
+                }
+            }
+		}
+
+        private void AddMessageToIndex(SearchResult message, IndexWriter indexWriter)
+        {
+            // Pauses 1 ms per message.
+            Thread.CurrentThread.Join(1);
+            Document doc = new Document();
+            doc.Add(Field.Text("MessageBody", message.MessageBody));
+            doc.Add(Field.Text("ChatName", message.ChatName));
+            doc.Add(Field.Text("ChatTopic", message.ChatTopic));
+            doc.Add(Field.Text("MessageSender", message.MessageSender));
+
+            indexWriter.AddDocument(doc);
+        }
+
+        public bool IndexDirectoryExists()
+        {
+            return Directory.Exists(_indexDirectoryPath);
+        }
+
+        public bool IndexIsEmpty()
+        {
+            // Only files directly in the index directory are counted.
+            return (Directory.GetFiles(_indexDirectoryPath).Length == 0);
+        }
+
+        /// <summary>
+        /// The whole directory is deleted, then an empty index is created with create=true.
+        /// </summary>
+        private void CreateNewIndexDirectory()
+        {
+            if (IndexDirectoryExists())
+            {
+                Directory.Delete(_indexDirectoryPath, true);
+            }
+
+            Directory.CreateDirectory(_indexDirectoryPath);
+
+            IndexWriter indexWriter = new IndexWriter(_indexDirectoryPath, _standardAnalyzer, true);
+            indexWriter.Close();
+        }
+
+        public void ReindexAllMessagesInSkypeHistoryAsync()
+        {
+            // A second call while a reindex runs returns without starting another thread.
+            if (_pauseDequeing == true)
+            {
+                // Reindex already in progress
+                return;
+            }
+
+            _reindexThread = new Thread(this.ReindexAllMessagesInSkypeHistory);
+            // The Skype COM object is created on this thread, hence the STA apartment.
+            _reindexThread.SetApartmentState(ApartmentState.STA);
+            _reindexThread.Start();
+        }
+
+        public void ReindexAllMessagesInSkypeHistory()
+        {
+            _pauseDequeing = true;      // stop removing messages from the queue
+
+            // The reindex must wait because the directory is deleted below. An open writer or
+            // searcher would otherwise lose its files.
+            while (_messagesAreIndexed || _searchInProgress)
+            {
+                // There are some messages that are being put into the existing index
+                // or search is being performed - wait for it to finish
+                Thread.CurrentThread.Join(10);
+            }
+
+            CreateNewIndexDirectory();
+
+            IndexWriter indexWriter = new IndexWriter(_indexDirectoryPath, _standardAnalyzer, true);
+
+            Skype skype = new Skype();
+
+            if (IndexingStarted != null)
+            {
+                // Progress is raised once per chat, so its count equals this chatCount. All three
+                // events run on the reindex thread.
+                IndexingStarted(skype.Chats.Count);
+            }
+
+            foreach (Chat chat in skype.Chats)
+            {
+                foreach (ChatMessage message in chat.Messages)
+                {
+                    AddMessageToIndex(new SearchResult(message), indexWriter);
+                }
+                if (IndexingProgress != null)
+                {
+                    IndexingProgress();
+                }
+            }
+
+            indexWriter.Optimize();
+            indexWriter.Close();
+
+            // The flag is cleared before IndexingFinished, so handlers already see
+            // IsReindexInProgress as false.
+            _pauseDequeing = false;
+
+            if (IndexingFinished != null)
+            {
+                IndexingFinished();
+            }
+        }
+        
+        /// Search for a specific word, return document collection        
+        public Document[] SearchFor(string query)
+        {
+            _searchInProgress = true;
+            try
+            {
+                Query q = _queryParser.Parse(query);
+
+                IndexSearcher searcher = new IndexSearcher(_indexDirectoryPath);
+                Hits hits = searcher.Search(q);
+
+                // Every hit is loaded at once, so a broad query loads all matching documents.
+                Document[] documents = new Document[hits.Length()];
+
+                for (int i = 0; i < hits.Length(); i++)
+                {
+                    documents[i] = hits.Doc(i);
+                }
+
+                searcher.Close();
+
+                return documents;
+            }
+            catch (Lucene.Net.QueryParsers.ParseException)
+            {
+                // A query that cannot be parsed gives no results instead of an exception.
+                return new Document[0];     // Razen ko je samo '-' se ni pretvoril v '"-"'
+            }
+            catch (IOException)
+            {
+                return new Document[0];
+            }
+            finally
+            {
+                // The flag is cleared on every path, including failures, so a waiting reindex is
+                // not blocked.
+                _searchInProgress = false;
+            }
+        }
+
+        public bool IsReindexInProgress
+        {
+            get
+            {
+                return _pauseDequeing;
+            }
+        }
+
+		~IndexingService()
+		{
+			Close();
+		}
+		
+		
+		public void Close()
+		{
+			if (_messageLoopThread != null)
+            {
+                _messageLoopThread.Abort();
+            }
+			
+            if (_reindexThread != null)
+            {
+                _reindexThread.Abort();
+            }
+		}
+	}
+}
