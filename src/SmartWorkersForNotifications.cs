@@ -11,6 +11,9 @@ using System.Collections;
 
 namespace ZaldaVel
 {
+    delegate void SendNotifyOnInvokedHandler(SkypeFriend friend, string chatUri);
+    delegate void NotificationSentHandler(string chatName);
+
     class SmartWorkersForNotifications
     {
         // Client can request notifications and subscribe its events

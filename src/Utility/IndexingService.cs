@@ -3,7 +3,7 @@ using System.IO;
 using Lucene.Net.Analysis.Standard;
 using Lucene.Net.Documents;
 using Lucene.Net.Index;
-using Lucene.Net.QueryParsers;
+using Lucene.Net.QueryParsers.Classic;
 using Lucene.Net.Search;
 using SKYPE4COMLib;
 using System.Collections.Generic;
@@ -20,7 +20,7 @@ namespace ZaldaVel.Utility
         /// The same analyzer serves writing and query parsing, so query terms are tokenised like
         /// the indexed text.
         /// </summary>
-        StandardAnalyzer _standardAnalyzer = new StandardAnalyzer();
+        StandardAnalyzer _standardAnalyzer = new StandardAnalyzer(Lucene.Net.Util.LuceneVersion.LUCENE_48);
         Queue<SearchResult> _messageQueue = new Queue<SearchResult>();
         QueryParser _queryParser;
         string _indexDirectoryPath;
@@ -41,7 +41,7 @@ namespace ZaldaVel.Utility
             _indexDirectoryPath = indexDirectoryPath;
             // Unqualified query terms search MessageBody. Other fields need an explicit prefix
             // such as ChatTopic:word.
-            _queryParser = new QueryParser("MessageBody", _standardAnalyzer);
+            _queryParser = new QueryParser(Lucene.Net.Util.LuceneVersion.LUCENE_48, "MessageBody", _standardAnalyzer);
 
             if (IndexDirectoryExists() == false)
             {
@@ -66,11 +66,11 @@ namespace ZaldaVel.Utility
         {
             // Ko se program zažene se indeks obseže toliko kolikor se je urinil ko je bil ugasnjen.
             // Če je bilo veliko sporočil v indeksu nadaljevanje z work-em lahko povzroči veliko spominsko prenapako.
-            IndexWriter writer = new IndexWriter(_indexDirectoryPath, _standardAnalyzer, false);
+            IndexWriter writer = new IndexWriter(Lucene.Net.Store.FSDirectory.Open(_indexDirectoryPath), new IndexWriterConfig(Lucene.Net.Util.LuceneVersion.LUCENE_48, _standardAnalyzer) { OpenMode = OpenMode.APPEND });
             // The constructor has already ensured the directory holds an index, so opening with
-            // create=false succeeds here.
-            writer.Optimize();      // seems to be the thing that prevents crush after 24 hours run
-            writer.Close();
+            // OpenMode.APPEND succeeds here.
+            writer.ForceMerge(1);      // seems to be the thing that prevents crush after 24 hours run
+            writer.Dispose();
 
             int loopStep = 0;       // Določuje ali se izvede optimizacija indeksa ali ne
             
@@ -91,7 +91,7 @@ namespace ZaldaVel.Utility
                             // This flag makes a starting reindex wait until this batch's writer is
                             // closed.
                             _messagesAreIndexed = true;
-                            writer = new IndexWriter(_indexDirectoryPath, _standardAnalyzer, false);
+                            writer = new IndexWriter(Lucene.Net.Store.FSDirectory.Open(_indexDirectoryPath), new IndexWriterConfig(Lucene.Net.Util.LuceneVersion.LUCENE_48, _standardAnalyzer) { OpenMode = OpenMode.APPEND });
                             while (_messageQueue.Count > 0)
                             {
                                 SearchResult message = _messageQueue.Dequeue();
@@ -105,9 +105,9 @@ namespace ZaldaVel.Utility
                             if (loopStep >= 100)
                             {
                                 loopStep = 0;
-                                writer.Optimize();
+                                writer.ForceMerge(1);
                             }
-                            writer.Close();
+                            writer.Dispose();
                             _messagesAreIndexed = false;
                         }
                     }
@@ -123,10 +123,10 @@ namespace ZaldaVel.Utility
             // Pauses 1 ms per message.
             Thread.CurrentThread.Join(1);
             Document doc = new Document();
-            doc.Add(Field.Text("MessageBody", message.MessageBody));
-            doc.Add(Field.Text("ChatName", message.ChatName));
-            doc.Add(Field.Text("ChatTopic", message.ChatTopic));
-            doc.Add(Field.Text("MessageSender", message.MessageSender));
+            doc.Add(new TextField("MessageBody", message.MessageBody, Field.Store.YES));
+            doc.Add(new TextField("ChatName", message.ChatName, Field.Store.YES));
+            doc.Add(new TextField("ChatTopic", message.ChatTopic, Field.Store.YES));
+            doc.Add(new TextField("MessageSender", message.MessageSender, Field.Store.YES));
 
             indexWriter.AddDocument(doc);
         }
@@ -143,7 +143,7 @@ namespace ZaldaVel.Utility
         }
 
         /// <summary>
-        /// The whole directory is deleted, then an empty index is created with create=true.
+        /// The whole directory is deleted, then an empty index is created with OpenMode.CREATE.
         /// </summary>
         private void CreateNewIndexDirectory()
         {
@@ -154,8 +154,8 @@ namespace ZaldaVel.Utility
 
             Directory.CreateDirectory(_indexDirectoryPath);
 
-            IndexWriter indexWriter = new IndexWriter(_indexDirectoryPath, _standardAnalyzer, true);
-            indexWriter.Close();
+            IndexWriter indexWriter = new IndexWriter(Lucene.Net.Store.FSDirectory.Open(_indexDirectoryPath), new IndexWriterConfig(Lucene.Net.Util.LuceneVersion.LUCENE_48, _standardAnalyzer) { OpenMode = OpenMode.CREATE });
+            indexWriter.Dispose();
         }
 
         public void ReindexAllMessagesInSkypeHistoryAsync()
@@ -188,7 +188,7 @@ namespace ZaldaVel.Utility
 
             CreateNewIndexDirectory();
 
-            IndexWriter indexWriter = new IndexWriter(_indexDirectoryPath, _standardAnalyzer, true);
+            IndexWriter indexWriter = new IndexWriter(Lucene.Net.Store.FSDirectory.Open(_indexDirectoryPath), new IndexWriterConfig(Lucene.Net.Util.LuceneVersion.LUCENE_48, _standardAnalyzer) { OpenMode = OpenMode.CREATE });
 
             Skype skype = new Skype();
 
@@ -211,8 +211,8 @@ namespace ZaldaVel.Utility
                 }
             }
 
-            indexWriter.Optimize();
-            indexWriter.Close();
+            indexWriter.ForceMerge(1);
+            indexWriter.Dispose();
 
             // The flag is cleared before IndexingFinished, so handlers already see
             // IsReindexInProgress as false.
@@ -232,22 +232,23 @@ namespace ZaldaVel.Utility
             {
                 Query q = _queryParser.Parse(query);
 
-                IndexSearcher searcher = new IndexSearcher(_indexDirectoryPath);
-                Hits hits = searcher.Search(q);
+                IndexReader reader = DirectoryReader.Open(Lucene.Net.Store.FSDirectory.Open(_indexDirectoryPath));
+                IndexSearcher searcher = new IndexSearcher(reader);
+                TopDocs hits = searcher.Search(q, Math.Max(1, reader.MaxDoc));
 
                 // Every hit is loaded at once, so a broad query loads all matching documents.
-                Document[] documents = new Document[hits.Length()];
+                Document[] documents = new Document[hits.ScoreDocs.Length];
 
-                for (int i = 0; i < hits.Length(); i++)
+                for (int i = 0; i < hits.ScoreDocs.Length; i++)
                 {
-                    documents[i] = hits.Doc(i);
+                    documents[i] = searcher.Doc(hits.ScoreDocs[i].Doc);
                 }
 
-                searcher.Close();
+                reader.Dispose();
 
                 return documents;
             }
-            catch (Lucene.Net.QueryParsers.ParseException)
+            catch (Lucene.Net.QueryParsers.Classic.ParseException)
             {
                 // A query that cannot be parsed gives no results instead of an exception.
                 return new Document[0];     // Razen ko je samo '-' se ni pretvoril v '"-"'

@@ -16,10 +16,10 @@ namespace ZaldaVel.Utility
         public SearchResult(Document doc)
         {
             // These field names must match the ones written in IndexingService.AddMessageToIndex.
-            _chatTopic = doc.GetField("ChatTopic").StringValue();
-            _chatName = doc.GetField("ChatName").StringValue();
-            _msgBody = doc.GetField("MessageBody").StringValue();
-            _msgSender = doc.GetField("MessageSender").StringValue();
+            _chatTopic = doc.GetField("ChatTopic").GetStringValue();
+            _chatName = doc.GetField("ChatName").GetStringValue();
+            _msgBody = doc.GetField("MessageBody").GetStringValue();
+            _msgSender = doc.GetField("MessageSender").GetStringValue();
 
             // An empty topic becomes "Unnamed chat" so results never show a blank chat name. A
             // null topic is left as it is.

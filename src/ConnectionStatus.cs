@@ -1,0 +1,13 @@
+namespace ZaldaVel
+{
+	/// <summary>
+	/// Stanje povezave s storitvijo za beleženje.
+	/// </summary>
+	enum ConnectionStatus
+	{
+		Unknown,
+		Ok,
+		Bad,
+		FetcherBad
+	}
+}

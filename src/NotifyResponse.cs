@@ -1,0 +1,10 @@
+namespace ZaldaVel
+{
+    enum NotifyResponse
+    {
+        Ok,
+        Error,
+        Timeout,
+        Paused
+    }
+}

@@ -1,0 +1,8 @@
+namespace ZaldaVel.Utility
+{
+    enum SortMethod
+    {
+        Name,
+        Status
+    }
+}
