@@ -70,6 +70,14 @@ namespace ZaldaVel.Utility
         }
 
         /// <summary>
+        /// True if the changed friend stands at index. The separator and an index past the end are not the friend.
+        /// </summary>
+        protected bool IsFriendAt(int index)
+        {
+            return index < _list.Items.Count && _changedFriend.Equals(_list.Items[index]);
+        }
+
+        /// <summary>
         /// Pove, ali je kontakt offline.
         /// </summary>
         protected bool IsContactOffline(SkypeFriend friend)
@@ -97,11 +105,11 @@ namespace ZaldaVel.Utility
             // hide offline friends
             if (_hideOffline)
             {
-                if (IsContactOffline(_changedFriend) && (SkypeFriend)_list.Items[foundOffline] == _changedFriend)
+                if (IsContactOffline(_changedFriend) && IsFriendAt(foundOffline))
                 {
                     _list.Items.RemoveAt(foundOffline);
                 }
-                if (!IsContactOffline(_changedFriend) && (SkypeFriend)_list.Items[foundOffline] == _changedFriend)
+                if (!IsContactOffline(_changedFriend) && !IsFriendAt(foundOffline))
                 {
                     _list.Items.Insert(foundOffline, _changedFriend);
                     // A newly inserted item starts unchecked, so the selection is restored from
@@ -116,20 +124,19 @@ namespace ZaldaVel.Utility
             // show offline
             else
             {
-                if (IsContactOffline(_changedFriend) && (SkypeFriend)_list.Items[foundOffline] == _changedFriend &&
-                    (SkypeFriend)_list.Items[foundOnline] != _changedFriend)
+                if (IsContactOffline(_changedFriend) && IsFriendAt(foundOffline) && !IsFriendAt(foundOnline))
                 {
                     // foundOnline lies after foundOffline. Inserting at the higher index first
-                    // leaves foundOffline pointing at the same item for the RemoveAt.
+                    // leaves foundOffline pointing at the same item for the RemoveAt, which then
+                    // moves the inserted friend to foundOnline - 1.
                     _list.Items.Insert(foundOnline, _changedFriend);
                     _list.Items.RemoveAt(foundOffline);
                     if (_skypeContactsList.IsContactSelected(_changedFriend))
                     {
-                        _list.SetItemChecked(foundOnline, true);
+                        _list.SetItemChecked(foundOnline - 1, true);
                     }
                 }
-                if (!IsContactOffline(_changedFriend) && (SkypeFriend)_list.Items[foundOnline] == _changedFriend &&
-                    (SkypeFriend)_list.Items[foundOffline] != _changedFriend)
+                if (!IsContactOffline(_changedFriend) && IsFriendAt(foundOnline) && !IsFriendAt(foundOffline))
                 {
                     // Removing at the higher index first keeps foundOffline valid for the Insert.
                     _list.Items.RemoveAt(foundOnline);
