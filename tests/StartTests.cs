@@ -1,4 +1,6 @@
 using System.IO;
+using System.Linq;
+using System.Windows.Forms;
 using System.Xml;
 using Xunit;
 
@@ -39,6 +41,11 @@ namespace ZaldaVel.Tests
             AddMessage("#me/$bob;1", "me", "Yes, it is.");
             Assert.True(Hosts.WaitFor(() => Hosts.Logged.Contains("sender=me body=Yes, it is.")));
             Assert.Equal(Hosts.Sent.IndexOf(told), Hosts.Sent.LastIndexOf(told));
+
+            CheckedListBox contacts = form.Controls[0].Controls.OfType<CheckedListBox>().Single();
+            contacts.SetItemChecked(contacts.Items.IndexOf(new SkypeFriend(Hosts.Friend("bob"))), false);
+            Assert.EndsWith("bob\tOff " + Hosts.Logger + "/chat/%23me%2F%24bob%3B1\n", Hosts.Sent);
+            Assert.Empty(configuration.SelectedContacts);
             form.Close();
         }
     }
