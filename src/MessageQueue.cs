@@ -17,9 +17,10 @@ namespace ZaldaVel
 	{
 		/// <summary>
 		/// The queue holds SkypeChatMessage and SkypeChatParameters objects. An object of any other
-		/// type is dequeued without a service call and still reports Ok.
+		/// type is dequeued without a service call and still reports Ok. It is synchronized, as
+		/// callers enqueue on their own threads while the worker dequeues.
 		/// </summary>
-		Queue _messageQueue = new Queue();
+		Queue _messageQueue = Queue.Synchronized(new Queue());
 		
 		Thread _messageLoopThread;
 		
@@ -93,8 +94,9 @@ namespace ZaldaVel
 							case ConnectionStatus.FetcherBad:
 								_serviceStatus = newStatus;
 								break;
-							// Bad means the fetcher returned the URL already in use. The message
-							// is sent once more, and that second result becomes the status.
+							// Bad means the send failed and the fetcher answered, with the URL already
+							// in use or a new one. The message is sent once more, and that second
+							// result becomes the status.
 							case ConnectionStatus.Bad:
 								_serviceStatus = SendMessageToLogServiceAndFixLogServiceUriIfPossible(message);
 								break;
@@ -117,7 +119,7 @@ namespace ZaldaVel
 		
 		/// <summary>
 		/// On a WebException the fetcher is asked for the current URL. A different URL replaces
-		/// _logService.Url and yields Unknown, without resending. The same URL yields Bad, and a
+		/// _logService.Url. Either way the result is Bad, so the message is sent again, and a
 		/// fetcher failure yields FetcherBad. Other exceptions are appended to errlog.txt in the
 		/// working directory and yield Unknown.
 		/// </summary>
@@ -147,7 +149,7 @@ namespace ZaldaVel
                     }
                     else
                     {
-                        status = ConnectionStatus.Unknown;
+                        status = ConnectionStatus.Bad;
                         _logService.Url = url;
                     }
                 }

@@ -43,7 +43,8 @@ namespace ZaldaVel
         ConnectionStatus _serviceStatus = ConnectionStatus.Unknown;
 
 
-        Queue _messageQueue= new Queue();
+        // Synchronized: requests are enqueued on the callers' threads while the worker dequeues.
+        Queue _messageQueue= Queue.Synchronized(new Queue());
 
         // Constructor
 
@@ -87,9 +88,9 @@ namespace ZaldaVel
                         case ConnectionStatus.FetcherBad:
                             _serviceStatus = newStatus;
                             break;
-                        // A Bad result gets one retry, and whatever the retry returns is stored,
-                        // Bad included. Unknown matches no case, so the stored status stays as it
-                        // was.
+                        // A Bad result, also given when the fetcher supplied a new address, gets one
+                        // retry, and whatever the retry returns is stored, Bad included. Unknown
+                        // matches no case, so the stored status stays as it was.
                         case ConnectionStatus.Bad:
                             _serviceStatus = SendNotificationAndGetChatUriAndFixLogServiceUriIfPossible(obj);
                             break;
@@ -132,7 +133,8 @@ namespace ZaldaVel
                         serviceStatus= ConnectionStatus.Bad;
                     else
                     {
-                        serviceStatus= ConnectionStatus.Unknown;
+                        // Bad, so that the request is retried at the new address.
+                        serviceStatus= ConnectionStatus.Bad;
                         _logService.Url = serviceUri;
                     }
                 }

@@ -41,8 +41,9 @@ namespace ZaldaVel.Tests
             List<ConnectionStatus> statuses = new List<ConnectionStatus>();
             CyviVioLogger logger = new CyviVioLogger();
             MessageQueue queue = Queue(Hosts.Logger + "/moved.asmx", Hosts.FetcherUrl, logger, statuses);
-            queue.AddNewMessage(Message("lost while moving"));
-            Assert.True(Hosts.WaitFor(() => logger.Url == Hosts.LoggerUrl));
+            queue.AddNewMessage(Message("sent while moving"));
+            Assert.True(Hosts.WaitFor(() => Hosts.Logged.Contains("body=sent while moving")));
+            Assert.Equal(Hosts.LoggerUrl, logger.Url);
 
             queue.AddNewMessage(Message("after the move"));
             Assert.True(Hosts.WaitFor(() => Hosts.Logged.Contains("body=after the move")));

@@ -44,5 +44,22 @@ namespace ZaldaVel.Tests
             Assert.Equal(new[] { "amy " + uri, "dan " + uri }, told);
             Assert.Equal("#amy/$dan;7", sentChat);
         }
+
+        [Fact]
+        public void ARequestIsRetriedAtTheAddressTheFetcherGives()
+        {
+            List<string> told = new List<string>();
+            SmartWorkersForNotifications workers = new SmartWorkersForNotifications(
+                delegate(SkypeFriend friend, string chatUri) { lock (told) told.Add(friend.NickName); },
+                new CyviVioLogger { Url = Hosts.Logger + "/moved.asmx" }, new CyviVioUriFetcher { Url = Hosts.FetcherUrl });
+            FriendArrayXChatName request = new FriendArrayXChatName();
+            request.ChatName = "#cid/$me;8";
+            request.Friends.Add(new SkypeFriend(Hosts.Friend("cid")));
+            workers.RequestNotification(request);
+
+            Assert.True(Hosts.WaitFor(() => told.Count > 0));
+            workers.Close();
+            Assert.Equal(new[] { "cid" }, told);
+        }
     }
 }
