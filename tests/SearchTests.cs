@@ -48,5 +48,20 @@ namespace ZaldaVel.Tests
             Assert.Equal("Unnamed chat", new SearchResult(service.SearchFor("lunch")[0]).ChatTopic);
             service.Close();
         }
+
+        [Fact]
+        public void AFailedReindexLetsNewMessagesBeIndexedAgain()
+        {
+            IndexingService service = Service("failed-reindex");
+            service.IndexingProgress += delegate { throw new IOException("disk full"); };
+            // The service's own first merge of the index runs as it starts.
+            Thread.Sleep(1000);
+
+            Assert.Throws<IOException>(() => service.ReindexAllMessagesInSkypeHistory());
+            Assert.False(service.IsReindexInProgress);
+            service.AddNewMessage(new SearchResult(Hosts.Skype().Chats[1].Messages[0]));
+            Assert.True(Hosts.WaitFor(() => service.SearchFor("lunch").Length == 1));
+            service.Close();
+        }
     }
 }

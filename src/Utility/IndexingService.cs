@@ -22,6 +22,9 @@ namespace ZaldaVel.Utility
         /// </summary>
         StandardAnalyzer _standardAnalyzer = new StandardAnalyzer(Lucene.Net.Util.LuceneVersion.LUCENE_48);
         Queue<SearchResult> _messageQueue = new Queue<SearchResult>();
+        // Held by the worker's first merge and each batch, a search, and a reindex until its new
+        // directory stands.
+        object _indexLock = new object();
         QueryParser _queryParser;
         string _indexDirectoryPath;
         bool _pauseDequeing;
@@ -43,7 +46,7 @@ namespace ZaldaVel.Utility
             // such as ChatTopic:word.
             _queryParser = new QueryParser(Lucene.Net.Util.LuceneVersion.LUCENE_48, "MessageBody", _standardAnalyzer);
 
-            if (IndexDirectoryExists() == false)
+            if (IndexDirectoryExists() == false || IndexIsEmpty())
             {
                 CreateNewIndexDirectory();
             }
@@ -56,7 +59,10 @@ namespace ZaldaVel.Utility
 
         public void AddNewMessage(SearchResult message)
         {
-            _messageQueue.Enqueue(message);
+            lock (_messageQueue)
+            {
+                _messageQueue.Enqueue(message);
+            }
         }
         
         /// <summary>
@@ -66,11 +72,16 @@ namespace ZaldaVel.Utility
         {
             // Ko se program zažene se indeks obseže toliko kolikor se je urinil ko je bil ugasnjen.
             // Če je bilo veliko sporočil v indeksu nadaljevanje z work-em lahko povzroči veliko spominsko prenapako.
-            IndexWriter writer = new IndexWriter(Lucene.Net.Store.FSDirectory.Open(_indexDirectoryPath), new IndexWriterConfig(Lucene.Net.Util.LuceneVersion.LUCENE_48, _standardAnalyzer) { OpenMode = OpenMode.APPEND });
-            // The constructor has already ensured the directory holds an index, so opening with
-            // OpenMode.APPEND succeeds here.
-            writer.ForceMerge(1);      // seems to be the thing that prevents crush after 24 hours run
-            writer.Dispose();
+            IndexWriter writer;
+            // A reindex clicked meanwhile waits until this merge is done.
+            lock (_indexLock)
+            {
+                writer = new IndexWriter(Lucene.Net.Store.FSDirectory.Open(_indexDirectoryPath), new IndexWriterConfig(Lucene.Net.Util.LuceneVersion.LUCENE_48, _standardAnalyzer) { OpenMode = OpenMode.APPEND });
+                // The constructor has already ensured the directory holds an index, so opening with
+                // OpenMode.APPEND succeeds here.
+                writer.ForceMerge(1);      // seems to be the thing that prevents crush after 24 hours run
+                writer.Dispose();
+            }
 
             int loopStep = 0;       // Določuje ali se izvede optimizacija indeksa ali ne
             
@@ -79,40 +90,58 @@ namespace ZaldaVel.Utility
                 // This polls the queue every 50 ms.
                 Thread.CurrentThread.Join(50);
 
-                // During a reindex nothing is dequeued. Queued messages wait and go into the new
-                // index afterwards.
-                if (IsReindexInProgress == false)
+                lock (_indexLock)
                 {
-                    try
+                    // During a reindex nothing is dequeued. Queued messages wait and go into the new
+                    // index afterwards.
+                    if (IsReindexInProgress == false)
                     {
-                        // "Dequeing" is not paused
-                        if (_messageQueue.Count > 0)
+                        try
                         {
-                            // This flag makes a starting reindex wait until this batch's writer is
-                            // closed.
-                            _messagesAreIndexed = true;
-                            writer = new IndexWriter(Lucene.Net.Store.FSDirectory.Open(_indexDirectoryPath), new IndexWriterConfig(Lucene.Net.Util.LuceneVersion.LUCENE_48, _standardAnalyzer) { OpenMode = OpenMode.APPEND });
-                            while (_messageQueue.Count > 0)
+                            // "Dequeing" is not paused
+                            if (_messageQueue.Count > 0)
                             {
-                                SearchResult message = _messageQueue.Dequeue();
-                                AddMessageToIndex(message, writer);
+                                // This flag makes a starting reindex wait until this batch's writer is
+                                // closed.
+                                _messagesAreIndexed = true;
+                                writer = new IndexWriter(Lucene.Net.Store.FSDirectory.Open(_indexDirectoryPath), new IndexWriterConfig(Lucene.Net.Util.LuceneVersion.LUCENE_48, _standardAnalyzer) { OpenMode = OpenMode.APPEND });
+                                try
+                                {
+                                    while (_messageQueue.Count > 0)
+                                    {
+                                        SearchResult message;
+                                        lock (_messageQueue)
+                                        {
+                                            message = _messageQueue.Dequeue();
+                                        }
+                                        AddMessageToIndex(message, writer);
 
-                                loopStep++;
+                                        loopStep++;
+                                    }
+                                    // loopStep counts messages across batches and is only checked after a
+                                    // batch. Example: batches of 40, 40 and 30 trigger an optimize after
+                                    // the third (110), and the counter resets to 0.
+                                    if (loopStep >= 100)
+                                    {
+                                        loopStep = 0;
+                                        writer.ForceMerge(1);
+                                    }
+                                }
+                                finally
+                                {
+                                    // Closed after a failure too, so its write lock is released and
+                                    // what was added is kept.
+                                    writer.Dispose();
+                                }
                             }
-                            // loopStep counts messages across batches and is only checked after a
-                            // batch. Example: batches of 40, 40 and 30 trigger an optimize after
-                            // the third (110), and the counter resets to 0.
-                            if (loopStep >= 100)
-                            {
-                                loopStep = 0;
-                                writer.ForceMerge(1);
-                            }
-                            writer.Dispose();
+                        }
+                        catch (IOException)
+                        {
+                        }
+                        finally
+                        {
                             _messagesAreIndexed = false;
                         }
-                    }
-                    catch (IOException)
-                    {
                     }
                 }
             }
@@ -166,6 +195,7 @@ namespace ZaldaVel.Utility
                 // Reindex already in progress
                 return;
             }
+            _pauseDequeing = true;
 
             _reindexThread = new Thread(this.ReindexAllMessagesInSkypeHistory);
             // The Skype COM object is created on this thread, hence the STA apartment.
@@ -175,48 +205,60 @@ namespace ZaldaVel.Utility
 
         public void ReindexAllMessagesInSkypeHistory()
         {
-            _pauseDequeing = true;      // stop removing messages from the queue
-
-            // The reindex must wait because the directory is deleted below. An open writer or
-            // searcher would otherwise lose its files.
-            while (_messagesAreIndexed || _searchInProgress)
+            // The lock waits for a batch or a search that holds it, and keeps new ones out until the
+            // directory is made anew.
+            lock (_indexLock)
             {
-                // There are some messages that are being put into the existing index
-                // or search is being performed - wait for it to finish
-                Thread.CurrentThread.Join(10);
-            }
+                _pauseDequeing = true;      // stop removing messages from the queue
 
-            CreateNewIndexDirectory();
+                // The reindex must wait because the directory is deleted below. An open writer or
+                // searcher would otherwise lose its files.
+                while (_messagesAreIndexed || _searchInProgress)
+                {
+                    // There are some messages that are being put into the existing index
+                    // or search is being performed - wait for it to finish
+                    Thread.CurrentThread.Join(10);
+                }
+
+                CreateNewIndexDirectory();
+            }
 
             IndexWriter indexWriter = new IndexWriter(Lucene.Net.Store.FSDirectory.Open(_indexDirectoryPath), new IndexWriterConfig(Lucene.Net.Util.LuceneVersion.LUCENE_48, _standardAnalyzer) { OpenMode = OpenMode.CREATE });
-
-            Skype skype = new Skype();
-
-            if (IndexingStarted != null)
+            try
             {
-                // Progress is raised once per chat, so its count equals this chatCount. All three
-                // events run on the reindex thread.
-                IndexingStarted(skype.Chats.Count);
-            }
+                Skype skype = new Skype();
 
-            foreach (Chat chat in skype.Chats)
+                if (IndexingStarted != null)
+                {
+                    // Progress is raised once per chat, so its count equals this chatCount. All three
+                    // events run on the reindex thread.
+                    IndexingStarted(skype.Chats.Count);
+                }
+
+                foreach (Chat chat in skype.Chats)
+                {
+                    foreach (ChatMessage message in chat.Messages)
+                    {
+                        AddMessageToIndex(new SearchResult(message), indexWriter);
+                    }
+                    if (IndexingProgress != null)
+                    {
+                        IndexingProgress();
+                    }
+                }
+
+                indexWriter.ForceMerge(1);
+            }
+            finally
             {
-                foreach (ChatMessage message in chat.Messages)
-                {
-                    AddMessageToIndex(new SearchResult(message), indexWriter);
-                }
-                if (IndexingProgress != null)
-                {
-                    IndexingProgress();
-                }
+                // Also after a failure, so the write lock is released and new messages are
+                // indexed again.
+                indexWriter.Dispose();
+
+                // The flag is cleared before IndexingFinished, so handlers already see
+                // IsReindexInProgress as false.
+                _pauseDequeing = false;
             }
-
-            indexWriter.ForceMerge(1);
-            indexWriter.Dispose();
-
-            // The flag is cleared before IndexingFinished, so handlers already see
-            // IsReindexInProgress as false.
-            _pauseDequeing = false;
 
             if (IndexingFinished != null)
             {
@@ -227,12 +269,15 @@ namespace ZaldaVel.Utility
         /// Search for a specific word, return document collection        
         public Document[] SearchFor(string query)
         {
+            // Overlapping searches take turns, so one never clears the flag while another runs.
+            Monitor.Enter(_indexLock);
             _searchInProgress = true;
+            IndexReader reader = null;
             try
             {
                 Query q = _queryParser.Parse(query);
 
-                IndexReader reader = DirectoryReader.Open(Lucene.Net.Store.FSDirectory.Open(_indexDirectoryPath));
+                reader = DirectoryReader.Open(Lucene.Net.Store.FSDirectory.Open(_indexDirectoryPath));
                 IndexSearcher searcher = new IndexSearcher(reader);
                 TopDocs hits = searcher.Search(q, Math.Max(1, reader.MaxDoc));
 
@@ -243,8 +288,6 @@ namespace ZaldaVel.Utility
                 {
                     documents[i] = searcher.Doc(hits.ScoreDocs[i].Doc);
                 }
-
-                reader.Dispose();
 
                 return documents;
             }
@@ -259,9 +302,14 @@ namespace ZaldaVel.Utility
             }
             finally
             {
-                // The flag is cleared on every path, including failures, so a waiting reindex is
-                // not blocked.
+                // The reader is closed and the flag cleared on every path, including failures, so
+                // a waiting reindex is not blocked.
+                if (reader != null)
+                {
+                    reader.Dispose();
+                }
                 _searchInProgress = false;
+                Monitor.Exit(_indexLock);
             }
         }
 
