@@ -5,7 +5,7 @@ namespace ZaldaVel
 {
     class MonitoringNotify
     {
-        bool _stopObelisk;
+        bool _notifyingStopped;
 
         ISkype _skype;
 
@@ -17,13 +17,13 @@ namespace ZaldaVel
             _skype = skype;
             _notifyOn = notifyOn;
             _notifyOff = notifyOff;
-            _stopObelisk = false;
+            _notifyingStopped = false;
         }
 
         public NotifyResponse Notify(SkypeFriend friend, bool selected, string chatUri)
         {
             // The pause check comes first, so while stopped even a null friend returns Paused.
-            if(_stopObelisk)
+            if(_notifyingStopped)
             {
                 return NotifyResponse.Paused;
             }
@@ -81,12 +81,12 @@ namespace ZaldaVel
 
         public void StopNotifying()
         {
-            _stopObelisk = true;
+            _notifyingStopped = true;
         }
 
         public void StartNotifying()
         {
-            _stopObelisk = false;
+            _notifyingStopped = false;
         }
 	}
 }
