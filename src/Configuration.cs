@@ -242,11 +242,11 @@ namespace ZaldaVel
 
         private void ReadSimpleElementBool(ref bool elementData, string xpath)
         {
-            string p = "";
-            ReadSimpleElement(ref p, xpath);
+            string value = "";
+            ReadSimpleElement(ref value, xpath);
             // Only the exact lowercase "true", as written by WriteSimpleElementBool, reads as
             // true. "True" or "1" read as false.
-            elementData = (p == "true");
+            elementData = (value == "true");
         }
 
         XmlTextWriter _xmlWriter;

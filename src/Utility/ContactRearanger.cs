@@ -52,16 +52,16 @@ namespace ZaldaVel.Utility
                 int searchPoint = (from + to) / 2;
 
                 SkypeFriend skFriend = (SkypeFriend)_list.Items[searchPoint];
-                int a = friend.CompareTo(skFriend);
-                if (a == 0)
+                int comparison = friend.CompareTo(skFriend);
+                if (comparison == 0)
                 {
                     return searchPoint;     // Friend is found
                 }
-                else if (a < 0)
+                else if (comparison < 0)
                 {
                     to = searchPoint;
                 }
-                else if (a > 0)
+                else if (comparison > 0)
                 {
                     from = searchPoint + 1;
                 }
