@@ -143,13 +143,9 @@ namespace ZaldaVel
                 try
                 {
                     String url = _uriFetcher.GetSkymemWebServiceUri();
-                    if (_logService.Url == url)
+                    status = ConnectionStatus.Bad;
+                    if (_logService.Url != url)
                     {
-                        status = ConnectionStatus.Bad;
-                    }
-                    else
-                    {
-                        status = ConnectionStatus.Bad;
                         _logService.Url = url;
                     }
                 }

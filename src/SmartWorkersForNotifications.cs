@@ -129,14 +129,10 @@ namespace ZaldaVel
                 try
                 {
                     string serviceUri = _uriFetcher.GetSkymemWebServiceUri();
-                    if (_logService.Url == serviceUri)
-                        serviceStatus= ConnectionStatus.Bad;
-                    else
-                    {
-                        // Bad, so that the request is retried at the new address.
-                        serviceStatus= ConnectionStatus.Bad;
+                    // Bad also when the address is new, so that the request is retried there.
+                    serviceStatus= ConnectionStatus.Bad;
+                    if (_logService.Url != serviceUri)
                         _logService.Url = serviceUri;
-                    }
                 }
                 catch (WebException)
                 {
