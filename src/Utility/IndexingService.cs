@@ -28,8 +28,6 @@ namespace ZaldaVel.Utility
         QueryParser _queryParser;
         string _indexDirectoryPath;
         bool _pauseDequeing;
-        bool _messagesAreIndexed;
-        bool _searchInProgress;
 
         internal delegate void IndexingStartedHandler(int chatCount);
         internal delegate void IndexingProgressHandler();
@@ -101,9 +99,6 @@ namespace ZaldaVel.Utility
                             // "Dequeing" is not paused
                             if (_messageQueue.Count > 0)
                             {
-                                // This flag makes a starting reindex wait until this batch's writer is
-                                // closed.
-                                _messagesAreIndexed = true;
                                 writer = new IndexWriter(Lucene.Net.Store.FSDirectory.Open(_indexDirectoryPath), new IndexWriterConfig(Lucene.Net.Util.LuceneVersion.LUCENE_48, _standardAnalyzer) { OpenMode = OpenMode.APPEND });
                                 try
                                 {
@@ -137,10 +132,6 @@ namespace ZaldaVel.Utility
                         }
                         catch (IOException)
                         {
-                        }
-                        finally
-                        {
-                            _messagesAreIndexed = false;
                         }
                     }
                 }
@@ -205,20 +196,12 @@ namespace ZaldaVel.Utility
 
         public void ReindexAllMessagesInSkypeHistory()
         {
-            // The lock waits for a batch or a search that holds it, and keeps new ones out until the
-            // directory is made anew.
+            // The reindex must wait because the directory is deleted below. An open writer or
+            // searcher would otherwise lose its files. The lock waits for a batch or a search that
+            // holds it, and keeps new ones out until the directory is made anew.
             lock (_indexLock)
             {
                 _pauseDequeing = true;      // stop removing messages from the queue
-
-                // The reindex must wait because the directory is deleted below. An open writer or
-                // searcher would otherwise lose its files.
-                while (_messagesAreIndexed || _searchInProgress)
-                {
-                    // There are some messages that are being put into the existing index
-                    // or search is being performed - wait for it to finish
-                    Thread.CurrentThread.Join(10);
-                }
 
                 CreateNewIndexDirectory();
             }
@@ -269,9 +252,8 @@ namespace ZaldaVel.Utility
         /// Search for a specific word, return document collection        
         public Document[] SearchFor(string query)
         {
-            // Overlapping searches take turns, so one never clears the flag while another runs.
+            // Searches take turns with the worker's batches and with the start of a reindex.
             Monitor.Enter(_indexLock);
-            _searchInProgress = true;
             IndexReader reader = null;
             try
             {
@@ -302,13 +284,12 @@ namespace ZaldaVel.Utility
             }
             finally
             {
-                // The reader is closed and the flag cleared on every path, including failures, so
+                // The reader is closed and the lock released on every path, including failures, so
                 // a waiting reindex is not blocked.
                 if (reader != null)
                 {
                     reader.Dispose();
                 }
-                _searchInProgress = false;
                 Monitor.Exit(_indexLock);
             }
         }
